@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Threading;
@@ -38,13 +39,11 @@ sealed class SplitEngine(string? peaPath)
             var parts = new List<Part>();
             for (int index = 1; index <= count; index++)
             {
-                string part = Path.Combine(staging, PartName(name, index));
-                parts.Add(new Part(index, PartName(name, index), new FileInfo(part).Length, await Hash(part, ct)));
+                string part = PartName(name, index), file = Path.Combine(staging, part);
+                parts.Add(new Part(index, part, new FileInfo(file).Length, await Hash(file, ct)));
                 progress?.Report((50 + 40.0 * index / count, $"Verified part {index:N0} of {count:N0}"));
             }
-            long total = 0;
-            foreach (Part part in parts) total += part.Length;
-            if (total != length) throw new IOException("PeaZip's parts do not add up to the original file.");
+            if (parts.Sum(part => part.Length) != length) throw new IOException("PeaZip's parts do not add up to the original file.");
             var manifest = new Manifest(Format, name, length, await Hash(source, ct), parts, await Hash(Path.Combine(staging, name + ".check"), ct));
             await FrameworkCompat.WriteAllTextAsync(Path.Combine(staging, name + ".fsj.json"), JsonSerializer.Serialize(manifest), ct);
             Directory.Move(staging, finished);

@@ -44,7 +44,7 @@ static class Theme
         {
             using var json = JsonDocument.Parse(File.ReadAllText(Path.Combine(folder, "ui-settings.json")));
             string? name = json.RootElement.GetProperty("theme").GetString();
-            return name is "dark" or "light" ? name : fallback;
+            return name != null && Palettes.ContainsKey(name) ? name : fallback;
         }
         catch { return fallback; }
     }

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -7,12 +6,10 @@ namespace FileSplitJoin.Tests;
 
 public class SettingsTests
 {
-    static string NewFolder() { string folder = Path.Combine(Path.GetTempPath(), "FileSplitJoin-Tests-" + Guid.NewGuid().ToString("N")); Directory.CreateDirectory(folder); return folder; }
-
     [Fact]
     public void BrandIniKeepsSafeValuesOnly()
     {
-        string folder = NewFolder(), ini = Path.Combine(folder, "brand.ini");
+        string folder = SplitEngineTests.NewFolder(), ini = Path.Combine(folder, "brand.ini");
         BrandSettings defaults = BrandSettings.Load(folder);
         Assert.Equal(("Free File Split Join", "dark"), (defaults.Name, defaults.DefaultTheme));
         Assert.StartsWith("https://", defaults.WebsiteUrl);
@@ -28,7 +25,7 @@ public class SettingsTests
     [Fact]
     public void ThemePreferenceFallsBackUnlessDarkOrLight()
     {
-        string folder = NewFolder(), file = Path.Combine(folder, "ui-settings.json");
+        string folder = SplitEngineTests.NewFolder(), file = Path.Combine(folder, "ui-settings.json");
         Assert.Equal("light", Theme.LoadPreference(folder, "light"));
         File.WriteAllText(file, "{\"theme\":\"dark\"}");
         Assert.Equal("dark", Theme.LoadPreference(folder, "light"));

@@ -9,7 +9,7 @@ namespace FileSplitJoin.Tests;
 
 public class SplitEngineTests
 {
-    static string NewFolder() { string folder = Path.Combine(Path.GetTempPath(), "FileSplitJoin-Tests-" + Guid.NewGuid().ToString("N")); Directory.CreateDirectory(folder); return folder; }
+    internal static string NewFolder() { string folder = Path.Combine(Path.GetTempPath(), "FileSplitJoin-Tests-" + Guid.NewGuid().ToString("N")); Directory.CreateDirectory(folder); return folder; }
     static string Sha(byte[] bytes) => FrameworkCompat.Hex(FrameworkCompat.Sha256Bytes(bytes));
 
     [Fact]
