@@ -65,19 +65,19 @@ static class CompatibilitySelfTest
             });
             await Check("brand.ini retains Unicode identity URL and theme; unsafe URL rejected", () =>
             {
-                string folder2 = Path.Combine(folder, "brand");
-                Directory.CreateDirectory(folder2);
-                BrandSettings defaults = BrandSettings.Load(folder2);
+                string brandFolder = Path.Combine(folder, "brand");
+                Directory.CreateDirectory(brandFolder);
+                BrandSettings defaults = BrandSettings.Load(brandFolder);
                 Require(defaults.Name == "Free File Split Join" && defaults.DefaultTheme == "dark", "Defaults changed");
                 // Written as UTF-8 without a byte order mark so the non-ASCII name round-trips
                 // exactly.
-                File.WriteAllText(Path.Combine(folder2, "brand.ini"), "[Brand]\nName=\"Example 示例\"\nTagline=Keep my choices.\nWebsiteUrl=https://example.org/product\n[Appearance]\nDefaultTheme=light\n", new UTF8Encoding(false));
-                BrandSettings loaded = BrandSettings.Load(folder2);
+                File.WriteAllText(Path.Combine(brandFolder, "brand.ini"), "[Brand]\nName=\"Example 示例\"\nTagline=Keep my choices.\nWebsiteUrl=https://example.org/product\n[Appearance]\nDefaultTheme=light\n", new UTF8Encoding(false));
+                BrandSettings loaded = BrandSettings.Load(brandFolder);
                 Require(loaded.Name == "Example 示例" && loaded.Tagline == "Keep my choices." && loaded.WebsiteUrl == "https://example.org/product" && loaded.DefaultTheme == "light", "Brand changed");
                 // An invalid theme and a non-web URL must both revert to the defaults loaded from
                 // the empty folder.
-                File.WriteAllText(Path.Combine(folder2, "brand.ini"), "[Brand]\nWebsiteUrl=javascript:alert(1)\n[Appearance]\nDefaultTheme=invalid\n");
-                loaded = BrandSettings.Load(folder2);
+                File.WriteAllText(Path.Combine(brandFolder, "brand.ini"), "[Brand]\nWebsiteUrl=javascript:alert(1)\n[Appearance]\nDefaultTheme=invalid\n");
+                loaded = BrandSettings.Load(brandFolder);
                 Require(loaded.WebsiteUrl == defaults.WebsiteUrl && loaded.DefaultTheme == "dark", "Brand validation");
                 return Task.CompletedTask;
             });
