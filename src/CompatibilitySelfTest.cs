@@ -43,7 +43,7 @@ static class CompatibilitySelfTest
                 // failing.
                 using (RunningMarker.OpenGlobal()) using (RunningMarker.OpenGlobal())
                 {
-                    using (System.Threading.Mutex.OpenExisting(@"Global\FreeFileSplitJoin.8.Running", System.Security.AccessControl.MutexRights.Synchronize))
+                    using (System.Threading.Mutex.OpenExisting(RunningMarker.GlobalName, System.Security.AccessControl.MutexRights.Synchronize))
                     using (System.Threading.Mutex.OpenExisting(@"Local\FreeFileSplitJoin.8.Running", System.Security.AccessControl.MutexRights.Synchronize)) { }
                 }
                 return Task.CompletedTask;
