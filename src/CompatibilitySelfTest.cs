@@ -87,11 +87,11 @@ static class CompatibilitySelfTest
                 // Both the file and its single part hash the empty input, so one digest serves
                 // both fields.
                 string original = "{\"Format\":\"FileSplitJoin/1\",\"FileName\":\"empty.bin\",\"Length\":0,\"Sha256\":\"" + hash + "\",\"Parts\":[{\"Index\":1,\"Name\":\"empty.bin.001\",\"Length\":0,\"Sha256\":\"" + hash + "\"}],\"CheckSha256\":null}";
-                var manifest = JsonSerializer.Deserialize<Manifest>(original, null)!;
+                var manifest = JsonSerializer.Deserialize<Manifest>(original)!;
                 Require(manifest.Format == "FileSplitJoin/1" && manifest.Parts.Count == 1 && manifest.CheckSha256 == null, "Legacy schema read");
                 // Serializing with default options must reproduce the input byte for byte, which
                 // pins property order, casing and the explicit null.
-                Require(JsonSerializer.Serialize(manifest, null) == original, "Serialized property order/type/casing changed");
+                Require(JsonSerializer.Serialize(manifest) == original, "Serialized property order/type/casing changed");
                 return Task.CompletedTask;
             });
         }
